@@ -1,0 +1,245 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Runtime.InteropServices;
+using System.ServiceModel;
+using AppServer;
+using AppServerBridge;
+using Xunit;
+
+namespace MaestroComponents.Tests
+{
+    public class KNmTprotTests : IDisposable
+    {
+        StringWriter gConsola = new StringWriter();
+        TextWriter gConsolaOriginal = Console.Out;
+        int gPuerto;
+        ServiceHost gHost;
+        KNmTprot gServidor = new KNmTprot();
+
+        public KNmTprotTests()
+        {
+            TcpListener lObjLibre = new TcpListener(IPAddress.Loopback, 0);
+            lObjLibre.Start();
+            gPuerto = ((IPEndPoint)lObjLibre.LocalEndpoint).Port;
+            lObjLibre.Stop();
+            Console.SetOut(gConsola);
+            gHost = AppServerService.Abrir(gPuerto);
+            gServidor.Set_Appserver("localhost", gPuerto.ToString());
+        }
+
+        public void Dispose()
+        {
+            gServidor.Dispose();
+            gHost.Close();
+            Console.SetOut(gConsolaOriginal);
+        }
+
+        int Login(string pStUsuario, out object pDataOUT, out string pStError)
+        {
+            return gServidor.ProgramLogin(new object[] { pStUsuario, "clave" }, out pDataOUT, out pStError);
+        }
+
+        void Login()
+        {
+            object lObjSalida;
+            string lStError;
+            Assert.Equal(0, Login("ana", out lObjSalida, out lStError));
+        }
+
+        [Fact]
+        public void ProgramLogin_ConUsuarioDevuelve0_SinUsuarioDevuelve1YElError()
+        {
+            object lObjSalida;
+            string lStError;
+            Assert.Equal(0, Login("ana", out lObjSalida, out lStError));
+            Assert.Equal(new object[] { "ana", "clave" }, (object[])lObjSalida);
+
+            Assert.Equal(1, Login("", out lObjSalida, out lStError));
+            Assert.Equal("A user is required to log in", lStError);
+        }
+
+        [Fact]
+        public void LecturaDeProveedor_RespondeConLoQueSeEnvio()
+        {
+            Login();
+            Midas.IAppServer lObjMidas = gServidor;
+            object lObjOwner = null;
+            int lIntErrores;
+            lObjMidas.AS_ApplyUpdates("EMPLEADOS", new object[] { "ana", "luis" }, 0, out lIntErrores, ref lObjOwner);
+
+            int lIntRegistros;
+            object lObjParams = DBNull.Value;
+            Assert.Equal(new object[] { "ana", "luis" }, (object[])lObjMidas.AS_GetRecords("EMPLEADOS", -1, out lIntRegistros, 0, "", ref lObjParams, ref lObjOwner));
+            Assert.Equal(2, lIntRegistros);
+            Assert.Contains("EMPLEADOS", ((string)lObjMidas.AS_GetProviderNames()).Split(','));
+            Assert.Equal(new object[] { "EMPLEADOS" }, (object[])lObjMidas.AS_GetParams("EMPLEADOS", ref lObjOwner));
+            Assert.Equal(new object[] { 7, "ana" }, (object[])lObjMidas.AS_RowRequest("EMPLEADOS", new object[] { 7, "ana" }, 0, ref lObjOwner));
+            Assert.Equal(new object[] { "CARGOS" }, (object[])lObjMidas.AS_DataRequest("EMPLEADOS", new object[] { "CARGOS" }));
+        }
+
+        [Fact]
+        public void AS_ApplyUpdates_NullDelServidorEsDBNull()
+        {
+            Login();
+            object lObjOwner = null;
+            int lIntErrores = -1;
+            Assert.Same(DBNull.Value, ((Midas.IAppServer)gServidor).AS_ApplyUpdates("CARGOS", new object[] { "JEFE" }, 0, out lIntErrores, ref lObjOwner));
+            Assert.Equal(0, lIntErrores);
+        }
+
+        [Fact]
+        public void AS_Execute_LlegaAlServidorConElComando()
+        {
+            Login();
+            object lObjParams = null, lObjOwner = null;
+            ((Midas.IAppServer)gServidor).AS_Execute("EMPLEADOS", "DELETE FROM EMPLEADOS", ref lObjParams, ref lObjOwner);
+            Assert.Contains("AS_Execute \"DELETE FROM EMPLEADOS\"", gConsola.ToString());
+        }
+
+        [Fact]
+        public void Generic_DevuelveLosDatosYSuCantidad()
+        {
+            Login();
+            object lObjSalida;
+            Assert.Equal(2, gServidor.Generic(new object[] { "a", 1 }, out lObjSalida));
+            Assert.Equal(new object[] { "a", 1 }, (object[])lObjSalida);
+        }
+
+        [Fact]
+        public void BuscarFechaServidor_DevuelveLaFechaDelServidor()
+        {
+            Login();
+            Assert.InRange(gServidor.BuscarFechaServidor(), DateTime.Now.AddMinutes(-1), DateTime.Now.AddMinutes(1));
+        }
+
+        [Fact]
+        public void ActualizarSalidas_LlegaAlServidor()
+        {
+            Login();
+            gServidor.ActualizarSalidas("NM001");
+            Assert.Contains("ActualizarSalidas \"NM001\"", gConsola.ToString());
+        }
+
+        [Fact]
+        public void BuscarPathProgramaArreglo_DevuelveLosProgramas()
+        {
+            Login();
+            object lObjSalida;
+            gServidor.BuscarPathProgramaArreglo(new object[] { "NM001", "NM002" }, "", "A", "ana", out lObjSalida);
+            Assert.Equal(new object[] { "NM001", "NM002" }, (object[])lObjSalida);
+        }
+
+        [Fact]
+        public void GenerarRMT_DevuelveElResultado()
+        {
+            Login();
+            Assert.Equal(3, gServidor.GenerarRMT(new object[] { 1, 2, 3 }));
+        }
+
+        [Fact]
+        public void AsignaEmpresa_LlegaAlServidor()
+        {
+            Login();
+            gServidor.AsignaEmpresa(new object[] { "EMP01" });
+            Assert.Contains("AsignaEmpresa [\"EMP01\"]", gConsola.ToString());
+        }
+
+        [Fact]
+        public void EjecutarSQL_DevuelveLosDatos0YSinError()
+        {
+            Login();
+            object lObjSalida;
+            string lStError;
+            Assert.Equal(0, gServidor.EjecutarSQL(new object[] { "SELECT 1" }, out lObjSalida, out lStError));
+            Assert.Equal(new object[] { "SELECT 1" }, (object[])lObjSalida);
+            Assert.Equal("", lStError);
+        }
+
+        [Fact]
+        public void SesionPerdida_VuelveAEntrarYReintenta()
+        {
+            Login();
+            gHost.Close();
+            gHost = AppServerService.Abrir(gPuerto);
+
+            object lObjSalida;
+            string lStError;
+            Assert.Equal(0, gServidor.EjecutarSQL(new object[] { "SELECT 1" }, out lObjSalida, out lStError));
+            Assert.Equal(new object[] { "SELECT 1" }, (object[])lObjSalida);
+
+            gHost.Close();
+            gHost = AppServerService.Abrir(gPuerto);
+            int lIntRegistros;
+            object lObjParams = DBNull.Value, lObjOwner = null;
+            ((Midas.IAppServer)gServidor).AS_GetRecords("SESION", -1, out lIntRegistros, 0, "", ref lObjParams, ref lObjOwner);
+            Assert.Equal(3, gConsola.ToString().Split(new[] { "ProgramLogin \"ana\"" }, StringSplitOptions.None).Length - 1);
+        }
+
+        [Fact]
+        public void SesionPerdida_LoginGuardadoRechazadoLanzaElError()
+        {
+            Login();
+            object lObjSalida;
+            string lStError;
+            Assert.Equal(1, Login("", out lObjSalida, out lStError));
+            gHost.Close();
+            gHost = AppServerService.Abrir(gPuerto);
+
+            COMException lObjError = Assert.Throws<COMException>(() => gServidor.EjecutarSQL(new object[] { "SELECT 1" }, out lObjSalida, out lStError));
+            Assert.Equal("A user is required to log in", lObjError.Message);
+        }
+
+        [Fact]
+        public void ErrorDelServidor_EsCOMExceptionConSuMensaje()
+        {
+            COMException lObjError = Assert.Throws<COMException>(() => gServidor.BuscarFechaServidor());
+            Assert.Equal("BuscarFechaServidor: the session has not logged in", lObjError.Message);
+        }
+
+        [Fact]
+        public void Dispose_CierraElCanalYNoFallaSinServidor()
+        {
+            Login();
+            gServidor.Dispose();
+            Assert.Throws<COMException>(() => gServidor.BuscarFechaServidor());
+
+            KNmTprot lObjOtro = new KNmTprot();
+            lObjOtro.Set_Appserver("localhost", gPuerto.ToString());
+            object lObjSalida;
+            string lStError;
+            lObjOtro.ProgramLogin(new object[] { "ana" }, out lObjSalida, out lStError);
+            gHost.Close();
+            lObjOtro.Dispose();
+        }
+
+        [Fact]
+        public void AS_GetRecords_AjustaCommandTextYParams()
+        {
+            Login();
+            Midas.IAppServer lObjMidas = gServidor;
+            int lIntRegistros;
+            object lObjOwner = null;
+            object lObjParams = DBNull.Value;
+            lObjMidas.AS_GetRecords("VACIO", -1, out lIntRegistros, 0, null, ref lObjParams, ref lObjOwner);
+            Assert.Contains("AS_GetRecords \"VACIO\" \"\" [\"\"]", gConsola.ToString());
+
+            lObjParams = 5;
+            lObjMidas.AS_GetRecords("VACIO", -1, out lIntRegistros, 0, "X", ref lObjParams, ref lObjOwner);
+            Assert.Contains("AS_GetRecords \"VACIO\" \"X\" [5]", gConsola.ToString());
+            Assert.Equal(0, lIntRegistros);
+            Assert.Equal("", lObjParams);
+        }
+
+        [Fact]
+        public void DataRequestYGeneric_EnvianDBNullComoUnItemVacio()
+        {
+            Login();
+            Assert.Equal(new object[] { "" }, (object[])((Midas.IAppServer)gServidor).AS_DataRequest("EMPLEADOS", DBNull.Value));
+            object lObjSalida;
+            Assert.Equal(1, gServidor.Generic(DBNull.Value, out lObjSalida));
+            Assert.Equal(new object[] { "" }, (object[])lObjSalida);
+        }
+    }
+}
