@@ -36,6 +36,12 @@ namespace MaestroComponents.Tests
             Console.SetOut(gConsolaOriginal);
         }
 
+        void ReiniciarHost()
+        {
+            gHost.Close();
+            gHost = AppServerService.Abrir(gPuerto);
+        }
+
         int Login(string pStUsuario, out object pDataOUT, out string pStError)
         {
             return gServidor.ProgramLogin(new object[] { pStUsuario, "clave" }, out pDataOUT, out pStError);
@@ -161,16 +167,14 @@ namespace MaestroComponents.Tests
         public void SesionPerdida_VuelveAEntrarYReintenta()
         {
             Login();
-            gHost.Close();
-            gHost = AppServerService.Abrir(gPuerto);
+            ReiniciarHost();
 
             object lObjSalida;
             string lStError;
             Assert.Equal(0, gServidor.EjecutarSQL(new object[] { "SELECT 1" }, out lObjSalida, out lStError));
             Assert.Equal(new object[] { "SELECT 1" }, (object[])lObjSalida);
 
-            gHost.Close();
-            gHost = AppServerService.Abrir(gPuerto);
+            ReiniciarHost();
             int lIntRegistros;
             object lObjParams = DBNull.Value, lObjOwner = null;
             ((Midas.IAppServer)gServidor).AS_GetRecords("SESION", -1, out lIntRegistros, 0, "", ref lObjParams, ref lObjOwner);
@@ -184,8 +188,7 @@ namespace MaestroComponents.Tests
             object lObjSalida;
             string lStError;
             Assert.Equal(1, Login("", out lObjSalida, out lStError));
-            gHost.Close();
-            gHost = AppServerService.Abrir(gPuerto);
+            ReiniciarHost();
 
             COMException lObjError = Assert.Throws<COMException>(() => gServidor.EjecutarSQL(new object[] { "SELECT 1" }, out lObjSalida, out lStError));
             Assert.Equal("A user is required to log in", lObjError.Message);
