@@ -63,13 +63,10 @@ namespace AppServerBridge
                     return DBNull.Value;
                 return lObjResult;
             }
-            catch (System.TimeoutException)
+            catch (System.TimeoutException ex)
             {
                 this.InicializaServer();
-                lObjResult = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (lObjResult == null)
-                    return DBNull.Value;
-                return lObjResult;
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + Message);
             }
             catch (Exception ex)
             {
@@ -280,13 +277,13 @@ namespace AppServerBridge
             {
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
             catch (System.TimeoutException ex)
             {
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
             catch (Exception ex)
             {
@@ -481,13 +478,10 @@ namespace AppServerBridge
                 pDataOUT = lObjSalida;
                 return i;
             }
-            catch (System.TimeoutException)
+            catch (System.TimeoutException ex)
             {
                 this.InicializaServer();
-                lObjDatos = (object[])pDataIN;
-                i = com.EjecutarSQL(lObjDatos, out lObjSalida, out pStError);
-                pDataOUT = lObjSalida;
-                return i;
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + Message);
             }
             catch (Exception ex)
             {

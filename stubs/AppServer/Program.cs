@@ -30,7 +30,7 @@ namespace AppServer
         public static ServiceHost Abrir(int pPuerto)
         {
             ServiceHost lObjHost = new ServiceHost(typeof(AppServerService));
-            ServiceEndpoint lObjEndpoint = lObjHost.AddServiceEndpoint(typeof(IAppServerService), new NetTcpBinding(SecurityMode.None), "net.tcp://localhost:" + pPuerto + "/KNmTprotWCF");
+            ServiceEndpoint lObjEndpoint = lObjHost.AddServiceEndpoint(typeof(IAppServerService), new NetTcpBinding(SecurityMode.Transport), "net.tcp://localhost:" + pPuerto + "/KNmTprotWCF");
             KnownTypesSerializerBehavior.Aplicar(lObjEndpoint.Contract);
             lObjHost.Open();
             return lObjHost;

@@ -2,17 +2,40 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
+using System.Threading;
 using AppServer;
 using AppServerBridge;
 using Xunit;
 
 namespace MaestroComponents.Tests
 {
+    // Consola del servidor que retiene un segundo la primera linea que empieza por gStRetener,
+    // y con ella la llamada que el servidor ya recibio.
+    class ConsolaServidor : StringWriter
+    {
+        public string gStRetener;
+        public ManualResetEventSlim gRetenida = new ManualResetEventSlim();
+
+        public override void WriteLine(string value)
+        {
+            bool lBoRetener = gStRetener != null && value.StartsWith(gStRetener);
+            if (lBoRetener)
+            {
+                gStRetener = null;
+                Thread.Sleep(1000);
+            }
+            base.WriteLine(value);
+            if (lBoRetener)
+                gRetenida.Set();
+        }
+    }
+
     public class KNmTprotTests : IDisposable
     {
-        StringWriter gConsola = new StringWriter();
+        ConsolaServidor gConsola = new ConsolaServidor();
         TextWriter gConsolaOriginal = Console.Out;
         int gPuerto;
         ServiceHost gHost;
@@ -42,6 +65,19 @@ namespace MaestroComponents.Tests
             gHost = AppServerService.Abrir(gPuerto);
         }
 
+        int Veces(string pStLinea)
+        {
+            return gConsola.ToString().Split(new[] { pStLinea }, StringSplitOptions.None).Length - 1;
+        }
+
+        void VencerTrasRecibir(string pStOperacion)
+        {
+            gConsola.gRetenida.Reset();
+            gConsola.gStRetener = pStOperacion;
+            object lObjCanal = typeof(KNmTprot).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(gServidor);
+            ((IContextChannel)lObjCanal).OperationTimeout = TimeSpan.FromMilliseconds(200);
+        }
+
         int Login(string pStUsuario, out object pDataOUT, out string pStError)
         {
             return gServidor.ProgramLogin(new object[] { pStUsuario, "clave" }, out pDataOUT, out pStError);
@@ -55,7 +91,7 @@ namespace MaestroComponents.Tests
         }
 
         [Fact]
-        public void ProgramLogin_ConUsuarioDevuelve0_SinUsuarioDevuelve1YElError()
+        public void ProgramLogin_ConUsuarioDevuelve0_SinUsuarioOSinServidor1YElError()
         {
             object lObjSalida;
             string lStError;
@@ -64,6 +100,10 @@ namespace MaestroComponents.Tests
 
             Assert.Equal(1, Login("", out lObjSalida, out lStError));
             Assert.Equal("A user is required to log in", lStError);
+
+            gHost.Close();
+            Assert.Equal(1, Login("ana", out lObjSalida, out lStError));
+            Assert.NotEqual("", lStError);
         }
 
         [Fact]
@@ -171,6 +211,7 @@ namespace MaestroComponents.Tests
 
             object lObjSalida;
             string lStError;
+            Assert.Throws<COMException>(() => gServidor.EjecutarSQL(new object[] { "SELECT 1" }, out lObjSalida, out lStError));
             Assert.Equal(0, gServidor.EjecutarSQL(new object[] { "SELECT 1" }, out lObjSalida, out lStError));
             Assert.Equal(new object[] { "SELECT 1" }, (object[])lObjSalida);
 
@@ -178,7 +219,27 @@ namespace MaestroComponents.Tests
             int lIntRegistros;
             object lObjParams = DBNull.Value, lObjOwner = null;
             ((Midas.IAppServer)gServidor).AS_GetRecords("SESION", -1, out lIntRegistros, 0, "", ref lObjParams, ref lObjOwner);
-            Assert.Equal(3, gConsola.ToString().Split(new[] { "ProgramLogin \"ana\"" }, StringSplitOptions.None).Length - 1);
+            Assert.Equal(3, Veces("ProgramLogin \"ana\""));
+        }
+
+        [Fact]
+        public void LlamadaVencida_NoSeReenviaLoQueElServidorYaRecibio()
+        {
+            Login();
+            object lObjSalida;
+            string lStError;
+            VencerTrasRecibir("EjecutarSQL");
+            COMException lObjError = Assert.Throws<COMException>(() => gServidor.EjecutarSQL(new object[] { "INSERT INTO CARGOS" }, out lObjSalida, out lStError));
+            Assert.EndsWith("por favor ingrese nuevamente", lObjError.Message);
+            Assert.True(gConsola.gRetenida.Wait(10000));
+            Assert.Equal(1, Veces("EjecutarSQL [\"INSERT INTO CARGOS\"]"));
+
+            VencerTrasRecibir("AS_ApplyUpdates");
+            object lObjOwner = null;
+            int lIntErrores;
+            Assert.Throws<COMException>(() => ((Midas.IAppServer)gServidor).AS_ApplyUpdates("CARGOS", new object[] { "JEFE" }, 0, out lIntErrores, ref lObjOwner));
+            Assert.True(gConsola.gRetenida.Wait(10000));
+            Assert.Equal(1, Veces("AS_ApplyUpdates \"CARGOS\""));
         }
 
         [Fact]
