@@ -7,7 +7,7 @@ namespace AppServerBridge
     [Guid("CEA74638-B3C5-462A-909B-DFDB3AD3996A")]
     public interface IKNmTprot
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string pStServidor, string pStPuerto);
         
         int ProgramLogin(Object p_data_in, out Object p_data_out, out string p_txtError);
 

@@ -18,7 +18,7 @@ namespace AppServerBridge
         Object g_data_in;
         Object g_data_out;
         string g_Txterror;
-        string g_valueA, g_valueB;
+        string g_Servidor, g_Puerto;
         string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
         
 
@@ -28,16 +28,16 @@ namespace AppServerBridge
 
         void InicializaServer()
         {
-            this.Set_Appserver(this.g_valueA, this.g_valueB);
+            this.Set_Appserver(this.g_Servidor, this.g_Puerto);
             if (this.ProgramLogin(this.g_data_in, out g_data_out, out g_Txterror) == 1)
                 throw new System.Runtime.InteropServices.COMException(g_Txterror);
         }
 
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string pStServidor, string pStPuerto)
         {
-            this.g_valueA = valueA;
-            this.g_valueB = valueB;
-            ServiceWrapper<IAppServerService> channel = new ServiceWrapper<IAppServerService>(valueA, valueB);
+            this.g_Servidor = pStServidor;
+            this.g_Puerto = pStPuerto;
+            ServiceWrapper<IAppServerService> channel = new ServiceWrapper<IAppServerService>(pStServidor, pStPuerto);
             this.com = channel.Channel;
         }
 

@@ -10,9 +10,9 @@ namespace KactusDiscovery
     {
         ChannelFactory<T> factory;
 
-        public ServiceWrapper(string valueA, string valueB)
+        public ServiceWrapper(string pStServidor, string pStPuerto)
         {
-            factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.Transport), new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/KNmTprotWCF"));
+            factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.Transport), new EndpointAddress("net.tcp://" + pStServidor + ":" + pStPuerto + "/KNmTprotWCF"));
             KnownTypesSerializerBehavior.Aplicar(factory.Endpoint.Contract);
         }
 
