@@ -37,8 +37,7 @@ namespace AppServerBridge
         {
             this.g_Servidor = pStServidor;
             this.g_Puerto = pStPuerto;
-            ServiceWrapper<IAppServerService> channel = new ServiceWrapper<IAppServerService>(pStServidor, pStPuerto);
-            this.com = channel.Channel;
+            this.com = new ServiceWrapper<IAppServerService>(pStServidor, pStPuerto).Channel;
         }
 
         public Object AS_ApplyUpdates(System.String ProviderName, Object Delta, System.Int32 MaxErrors, out System.Int32 ErrorCount, ref Object OwnerData)
