@@ -19,7 +19,7 @@ namespace AppServerBridge
         Object g_data_out;
         string g_Txterror;
         string g_Servidor, g_Puerto;
-        string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
+        string g_TxtInactividad = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
         
 
         public KNmTprot()
@@ -65,7 +65,7 @@ namespace AppServerBridge
             catch (System.TimeoutException ex)
             {
                 this.InicializaServer();
-                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + g_TxtInactividad);
             }
             catch (Exception ex)
             {
@@ -150,7 +150,7 @@ namespace AppServerBridge
             }
             catch (System.TimeoutException ex)
             {
-                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + g_TxtInactividad);
             }
             catch (Exception ex)
             {
@@ -175,7 +175,7 @@ namespace AppServerBridge
             }
             catch (System.TimeoutException ex)
             {
-                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + g_TxtInactividad);
             }
             catch (Exception ex)
             {
@@ -200,7 +200,7 @@ namespace AppServerBridge
             }
             catch (System.TimeoutException ex)
             {
-                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + g_TxtInactividad);
             }
             catch (Exception ex)
             {
@@ -225,7 +225,7 @@ namespace AppServerBridge
             }
             catch (System.TimeoutException ex)
             {
-                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + g_TxtInactividad);
             }
             catch (Exception ex)
             {
@@ -249,7 +249,7 @@ namespace AppServerBridge
             }
             catch (System.TimeoutException ex)
             {
-                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + g_TxtInactividad);
             }
             catch (Exception ex)
             {
@@ -316,11 +316,11 @@ namespace AppServerBridge
             }
             catch (System.ServiceModel.CommunicationException ex)
             {
-                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + g_TxtInactividad);
             }
             catch (System.TimeoutException ex)
             {
-                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + g_TxtInactividad);
             }
             catch (Exception ex)
             {
@@ -340,11 +340,11 @@ namespace AppServerBridge
             }
             catch (System.ServiceModel.CommunicationException ex)
             {
-                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + g_TxtInactividad);
             }
             catch (System.TimeoutException ex)
             {
-                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + g_TxtInactividad);
             }
             catch (Exception ex)
             {
@@ -364,11 +364,11 @@ namespace AppServerBridge
             }
             catch (System.ServiceModel.CommunicationException ex)
             {
-                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + g_TxtInactividad);
             }
             catch (System.TimeoutException ex)
             {
-                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + g_TxtInactividad);
             }
             catch (Exception ex)
             {
@@ -391,11 +391,11 @@ namespace AppServerBridge
             }
             catch (System.ServiceModel.CommunicationException ex)
             {
-                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + g_TxtInactividad);
             }
             catch (System.TimeoutException ex)
             {
-                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + g_TxtInactividad);
             }
             catch (Exception ex)
             {
@@ -416,11 +416,11 @@ namespace AppServerBridge
             }
             catch (System.ServiceModel.CommunicationException ex)
             {
-                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + g_TxtInactividad);
             }
             catch (System.TimeoutException ex)
             {
-                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + g_TxtInactividad);
             }
             catch (Exception ex)
             {
@@ -441,11 +441,11 @@ namespace AppServerBridge
             }
             catch (System.ServiceModel.CommunicationException ex)
             {
-                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + g_TxtInactividad);
             }
             catch (System.TimeoutException ex)
             {
-                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + g_TxtInactividad);
             }
             catch (Exception ex)
             {
@@ -480,7 +480,7 @@ namespace AppServerBridge
             catch (System.TimeoutException ex)
             {
                 this.InicializaServer();
-                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + g_TxtInactividad);
             }
             catch (Exception ex)
             {
