@@ -457,13 +457,13 @@ namespace AppServerBridge
         {
             object[] lObjDatos;
             object[] lObjSalida;
-            int i;
+            int lIntResult;
             try
             {
                 lObjDatos = (object[])pDataIN;
-                i = com.EjecutarSQL(lObjDatos, out lObjSalida, out pStError);
+                lIntResult = com.EjecutarSQL(lObjDatos, out lObjSalida, out pStError);
                 pDataOUT = lObjSalida;
-                return i;
+                return lIntResult;
             }
             catch (FaultException ex)
             {
@@ -473,9 +473,9 @@ namespace AppServerBridge
             {
                 this.InicializaServer();
                 lObjDatos = (object[])pDataIN;
-                i = com.EjecutarSQL(lObjDatos, out lObjSalida, out pStError);
+                lIntResult = com.EjecutarSQL(lObjDatos, out lObjSalida, out pStError);
                 pDataOUT = lObjSalida;
-                return i;
+                return lIntResult;
             }
             catch (System.TimeoutException ex)
             {
